@@ -1,4 +1,3 @@
-using CYVETO.DownloadAgent.CS_RemotingSoubory;
 using CYVETO.Wcf;
 using System.ServiceModel;
 using System.ServiceModel.Channels;

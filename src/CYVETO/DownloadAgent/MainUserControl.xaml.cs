@@ -1,7 +1,5 @@
 using System;
 using Microsoft.Win32.SafeHandles;
-using CYVETO.DownloadAgent.Properties;
-using CYVETO.Shared;
 using CYVETO.Wcf;
 using System.Windows.Shell;
 using System.Windows.Controls;
@@ -9,9 +7,6 @@ using System.Windows.Media;
 using System.Windows;
 using System.Security.Principal;
 using System.Windows.Documents;
-using CYVETO.MemoryDataTables;
-using CYVETO.Entities;
-using CYVETO.WCFEntitiesSerializer;
 using ICSharpCode.SharpZipLib.Zip;
 using System.ComponentModel;
 using System.Runtime.InteropServices;

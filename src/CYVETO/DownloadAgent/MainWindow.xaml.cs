@@ -2,7 +2,6 @@ using System;
 using System.Windows.Shell;
 using System.Windows.Controls;
 using System.Windows;
-using CYVETO.DownloadAgent.Properties;
 
 namespace CYVETO.DownloadAgent
 {

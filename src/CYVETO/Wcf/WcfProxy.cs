@@ -12,7 +12,7 @@ namespace CYVETO.Wcf
     {
         public static BasicHttpBinding GetBasicHttpBinding(Protokol protokol, cAgentSettings settings)
         {
-            BasicHttpBinding binding = new BasicHttpBinding(protokol == Protokol.Http ? BasicHttpSecurityMode.None : BasicHttpSecurityMode.Transport);
+            BasicHttpBinding binding = new BasicHttpBinding(protokol == Protokol.http ? BasicHttpSecurityMode.None : BasicHttpSecurityMode.Transport);
             binding.CloseTimeout = new TimeSpan(10, 0, 0);
             binding.OpenTimeout = new TimeSpan(10, 0, 0);
             binding.ReceiveTimeout = new TimeSpan(10, 0, 0);
