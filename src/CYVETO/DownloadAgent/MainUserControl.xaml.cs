@@ -478,9 +478,9 @@ namespace CYVETO.DownloadAgent
                          MainWPFWindow.TaskbarItemInfo.Description = text;
 
                      text = text ?? "";
-                    // Keeps the first 90 characters. A 90-character text gets "..." appended even
-                    // though nothing was cut; a 100-character text shows 90 characters plus "...".
-                    lblMainText.Content = text.Substring(0, Math.Min(text.Length, 90)) + (text.Length >= 90 ? "..." : "");
+                    // Keeps the first 90 characters; "..." is appended only when the text was cut, so
+                    // a 100-character text shows 90 characters plus "...".
+                    lblMainText.Content = text.Substring(0, Math.Min(text.Length, 90)) + (text.Length > 90 ? "..." : "");
                     lblDetailedText.Content = "";
                 });
             }));
@@ -493,7 +493,7 @@ namespace CYVETO.DownloadAgent
                 runWithinTryCatch(() =>
                  {
                      text = text ?? "";
-                    lblDetailedText.Content = text.Substring(0, Math.Min(text.Length, 90)) + (text.Length >= 90 ? "..." : "");
+                    lblDetailedText.Content = text.Substring(0, Math.Min(text.Length, 90)) + (text.Length > 90 ? "..." : "");
                 });
             }));
         }
