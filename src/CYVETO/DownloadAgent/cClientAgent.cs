@@ -212,8 +212,8 @@ namespace CYVETO.DownloadAgent
                             PisDoLogu(exc.Message + "\r\n" + exc.StackTrace);
                             while (exc.InnerException != null)
                             {
-                                PisDoLogu(exc.Message + "\r\n" + exc.StackTrace);
                                 exc = exc.InnerException;
+                                PisDoLogu(exc.Message + "\r\n" + exc.StackTrace);
                             }
 
                             zaPisDoLoguCoMuzes();
