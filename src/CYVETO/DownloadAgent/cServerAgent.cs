@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Security.Cryptography;
 
@@ -50,7 +51,8 @@ namespace CYVETO.DownloadAgent
         /// počítá verzi stejně, takže se hodnoty dají porovnat.
         /// </summary>
         /// <param name="cesta">Cesta k souboru.</param>
-        /// <param name="rychle">Verze z velikosti a času posledního zápisu místo hashe obsahu.</param>
+        /// <param name="rychle">Verze z velikosti a času posledního zápisu místo hashe obsahu.
+        /// Agent proto ukládá stažené soubory s časem ze serveru.</param>
         public static cFileInfo vratHashVerze(string cesta, bool rychle)
         {
             var soubor = new FileInfo(cesta);
@@ -62,7 +64,8 @@ namespace CYVETO.DownloadAgent
             string hashVerze;
             if (rychle)
             {
-                hashVerze = soubor.Length + "_" + soubor.LastWriteTimeUtc.Ticks;
+                // Čas na celé sekundy: ne každý souborový systém uloží čas zápisu přesněji.
+                hashVerze = soubor.Length + "_" + soubor.LastWriteTimeUtc.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             }
             else
             {
