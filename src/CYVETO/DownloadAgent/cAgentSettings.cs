@@ -159,9 +159,10 @@ namespace CYVETO.DownloadAgent
 
                 var puvodni = vlastnost.GetValue(this);
                 nastav(vlastnost, radek["hodnota"].ToString());
-                if (!Equals(puvodni, vlastnost.GetValue(this)))
+                var nova = vlastnost.GetValue(this);
+                if (!Equals(puvodni, nova))
                 {
-                    agent.PisDoLogu("Nastavení " + nazev + " změněno serverem z '" + puvodni + "' na '" + vlastnost.GetValue(this) + "'.");
+                    agent.PisDoLogu("Nastavení " + nazev + " změněno serverem z '" + puvodni + "' na '" + nova + "'.");
                     zmeneno = true;
                 }
             }
