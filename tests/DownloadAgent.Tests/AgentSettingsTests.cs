@@ -39,6 +39,7 @@ namespace DownloadAgent.Tests
         {
             var settings = new cAgentSettings { SourcePath = "http://server/", StartUpFile = @"DllClient\Klient.exe", ZobrazovatDotaz = false, NeProxy = true };
             settings.ZapisSeDoSouboru();
+            Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AgentSetting.xml")));
 
             var nactene = new cAgentSettings();
             nactene.NactiSeZXmlFajlu();

@@ -169,7 +169,7 @@ namespace CYVETO.Sys
             {
                 if (_executingAssembly_DirectoryName == null)
                 {
-                    _executingAssembly_DirectoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase.Replace("file:///", "").Replace("/", "\\"));
+                    _executingAssembly_DirectoryName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase.Replace("file:///", "").Replace('/', Path.DirectorySeparatorChar));
                 }
                 return _executingAssembly_DirectoryName;
             }
