@@ -1036,8 +1036,8 @@ namespace CYVETO.DownloadAgent
                             {
                                 pisDoProgresu("Soubor " + frmtFile + " není aktuální - stahuje se nová verze" + (compress ? " [ZIP]." : "."), false);
 
-                                vlastnostiSouboru = clientServerProxy.NavalSoubor(String.IsNullOrWhiteSpace(cedeFile["serverFileZIP"].ToString()) ? cedeFile["serverFile"].ToString() : cedeFile["serverFileZIP"].ToString(), null, false);
-                                var ulozenoVeVelkosti = saveToDisk(cestaKSouboru, vlastnostiSouboru.Buffer, vlastnostiSouboru.LastWriteTime, (!String.IsNullOrWhiteSpace(cedeFile["serverFileZIP"].ToString())));
+                                vlastnostiSouboru = clientServerProxy.NavalSoubor(compress ? cedeFile["serverFileZIP"].ToString() : cedeFile["serverFile"].ToString(), null, false);
+                                var ulozenoVeVelkosti = saveToDisk(cestaKSouboru, vlastnostiSouboru.Buffer, vlastnostiSouboru.LastWriteTime, compress);
                                 komprimovanych++;
                                 filesSize += vlastnostiSouboru.Buffer.Length;
                                 compressedSize += ulozenoVeVelkosti;
