@@ -85,10 +85,8 @@ namespace CYVETO.DownloadAgent
                 this.chckNoProxy.IsChecked = this.Settings.NeProxy;
                 this.rbClient32.IsChecked = this.Settings.Bit32;
                 this.rbClient64.IsChecked = !this.Settings.Bit32;
-                // The client type always loads as WPF, whatever was stored before, so
-                // KlasickyKlient is saved as false unless the user changes it.
-                this.rbClientClasic.IsChecked = false;
-                this.rbClientWPF.IsChecked = true;
+                this.rbClientClasic.IsChecked = this.Settings.KlasickyKlient;
+                this.rbClientWPF.IsChecked = !this.Settings.KlasickyKlient;
                 this.chckRobot.IsChecked = this.chckRobot.Visibility == Visibility.Visible && this.Settings.IsRobot;
             }
         }
