@@ -232,7 +232,7 @@ namespace CYVETO.Sys
                 {
                     commentStart4 = "".PadRight(i, ' ');
                     commentEnd4 = "".PadRight(i, '\t');
-                    sqlScript.Replace("/" + commentStart4 + "*", "/*")
+                    sqlScript = sqlScript.Replace("/" + commentStart4 + "*", "/*")
                                .Replace("*" + commentStart4 + "/", "*/")
                                .Replace("/" + commentEnd4 + "*", "/*")
                                .Replace("*" + commentEnd4 + "/", "*/");
