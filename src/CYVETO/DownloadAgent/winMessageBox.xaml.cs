@@ -132,7 +132,7 @@ namespace CYVETO.DownloadAgent
             }
             catch (Exception ex)
             {
-                Utils.MessageBoxErrorShow(ex, null, "Utils.JmenoAplikace", this);
+                Utils.MessageBoxErrorShow(ex, null, Utils.JmenoAplikace, this);
             }
         }
         private void btnOK_Click(object sender, RoutedEventArgs e)
@@ -144,7 +144,7 @@ namespace CYVETO.DownloadAgent
             }
             catch (Exception ex)
             {
-                Utils.MessageBoxErrorShow(ex, null, "Utils.JmenoAplikace", this);
+                Utils.MessageBoxErrorShow(ex, null, Utils.JmenoAplikace, this);
             }
         }
         private void btnNo_Click(object sender, RoutedEventArgs e)
@@ -156,7 +156,7 @@ namespace CYVETO.DownloadAgent
             }
             catch (Exception ex)
             {
-                Utils.MessageBoxErrorShow(ex, null, "Utils.JmenoAplikace", this);
+                Utils.MessageBoxErrorShow(ex, null, Utils.JmenoAplikace, this);
             }
         } 
         #endregion
