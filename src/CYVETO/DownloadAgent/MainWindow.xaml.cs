@@ -38,8 +38,8 @@ namespace CYVETO.DownloadAgent
                 {
                     var screen = System.Windows.Forms.Screen.FromHandle(new System.Windows.Interop.WindowInteropHelper(this).Handle);
 
-                    Left = screen.WorkingArea.Width / 2 - e.NewSize.Width / 2;
-                    Top = screen.WorkingArea.Height / 2 - e.NewSize.Height / 2;
+                    Left = screen.WorkingArea.Left + screen.WorkingArea.Width / 2 - e.NewSize.Width / 2;
+                    Top = screen.WorkingArea.Top + screen.WorkingArea.Height / 2 - e.NewSize.Height / 2;
                 }
                 catch (Exception ex)
                 {
