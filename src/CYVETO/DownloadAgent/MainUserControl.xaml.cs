@@ -290,6 +290,7 @@ namespace CYVETO.DownloadAgent
                     gridTabControlAndPnlSettings.Children.Remove(pnlSettings);
                 tabItemSettings.Content = pnlSettings;
                 tabControl.Visibility = Visibility.Visible;
+                tabItemError.Visibility = Visibility.Visible;
             }
             else
             {
