@@ -122,7 +122,7 @@ namespace CYVETO.DownloadAgent
 
                             Setting = cAgentSettings.NactiNastaveni(r.ProcessException, this.frmProgress);
 
-                            if (Utils.DownloadImmediately || !Setting.ZobrazovatDotaz)
+                            if (Setting != null && (Utils.DownloadImmediately || !Setting.ZobrazovatDotaz))
                             {
                                 Setting.KlasickyKlient = false;
                             }
@@ -200,7 +200,8 @@ namespace CYVETO.DownloadAgent
                             }
                             else
                             {
-                                nastavClientConfig(Setting.NeProxy, Setting.IsRobot);
+                                var ulozene = cAgentSettings.NactiNastaveni(null, this.frmProgress);
+                                nastavClientConfig(ulozene.NeProxy, ulozene.IsRobot);
                             }
 
                             r.Continue = false;
