@@ -322,7 +322,6 @@ namespace CYVETO.DownloadAgent
         public void PisDoLogu(string text)
         {
             var dateString = System.DateTime.Now + " ";
-            cachePredLogem.Append(dateString + text + "\r\n");
             if (this.Setting != null && this.Setting.LogovatPrubeh)
             {
                 try
@@ -361,6 +360,7 @@ namespace CYVETO.DownloadAgent
                     Utils.MessageBoxErrorShow(exc, "Nepodařilo se zapsat do souboru '" + this.Setting.LogName + "'", Utils.JmenoAplikace);
                 }
             }
+            cachePredLogem.Append(dateString + text + "\r\n");
         }
 
         /// <summary>
