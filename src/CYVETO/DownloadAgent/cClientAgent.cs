@@ -217,7 +217,7 @@ namespace CYVETO.DownloadAgent
                                 PisDoLogu(exc.Message + "\r\n" + exc.StackTrace);
                             }
 
-                            zaPisDoLoguCoMuzes();
+                            zapisDoLoguCoMuzes();
 
                             if (!(exc is UnauthorizedAccessException) && MessageBoxResult.Yes !=
                                 Utils.MessageBoxShow("Za běhu aplikace došlo k chybě: " + exc.Message + "\r\n\r\nPřejete si pokračovat?",
@@ -301,7 +301,7 @@ namespace CYVETO.DownloadAgent
         /// <summary>
         /// Zapíše veškeré dosud zaznamenané debugové info do souboru error.log.
         /// </summary>
-        private void zaPisDoLoguCoMuzes()
+        private void zapisDoLoguCoMuzes()
         {
             try
             {
@@ -394,8 +394,8 @@ namespace CYVETO.DownloadAgent
                 {
                     var jeNalezeno = false;
 
-                    var assemblyS3 = assemblyLoadFile(vstupniSoubor);
-                    var imageVersion = assemblyS3.ImageRuntimeVersion.Replace("v", "");
+                    var assembly = assemblyLoadFile(vstupniSoubor);
+                    var imageVersion = assembly.ImageRuntimeVersion.Replace("v", "");
 
                     if (!jeNalezeno && (Environment.Version.ToString().IndexOf(imageVersion) > -1))
                     {
@@ -471,48 +471,48 @@ namespace CYVETO.DownloadAgent
                     var soucastLocal = Path.Combine(Path.GetDirectoryName(vstupniSoubor), "Framework.dll");
                     if (File.Exists(soucastLocal))
                     {
-                        var assemblyS3 = assemblyLoadFile(soucastLocal);
-                        var enu = getReferencedAssemblies(assemblyS3);
-                        var verzeKrystaluNeco = "Neni potreba";
-                        AssemblyName cragylenKrystal = null;
+                        var assembly = assemblyLoadFile(soucastLocal);
+                        var enu = getReferencedAssemblies(assembly);
+                        var verzeKrystaluVAplikaci = "Neni potreba";
+                        AssemblyName odkazovanyKrystal = null;
                         foreach (var an in enu)
                         {
                             if (an.FullName.IndexOf("CrystalDecisions.CrystalReports.Engine") > -1)
                             {
-                                verzeKrystaluNeco = an.Version.ToString();
-                                cragylenKrystal = an;
-                                PisDoLogu("Verze crystal report v aplikaci = " + verzeKrystaluNeco);
+                                verzeKrystaluVAplikaci = an.Version.ToString();
+                                odkazovanyKrystal = an;
+                                PisDoLogu("Verze crystal report v aplikaci = " + verzeKrystaluVAplikaci);
                             }
                         }
 
-                        var verzeKrystaluCas = "A";
+                        var verzeKrystaluNaPocitaci = "A";
                         try
                         {
-                            var customAttributes = Assembly.Load(cragylenKrystal.FullName).GetCustomAttributes(true);
+                            var customAttributes = Assembly.Load(odkazovanyKrystal.FullName).GetCustomAttributes(true);
                             foreach (var o in customAttributes)
                             {
                                 if (o is System.Resources.SatelliteContractVersionAttribute)
                                 {
-                                    verzeKrystaluCas = ((System.Resources.SatelliteContractVersionAttribute) o).Version;
+                                    verzeKrystaluNaPocitaci = ((System.Resources.SatelliteContractVersionAttribute) o).Version;
                                     break;
                                 }
                             }
 
-                            PisDoLogu("Verze crystal report na počítači = " + verzeKrystaluCas);
+                            PisDoLogu("Verze crystal report na počítači = " + verzeKrystaluNaPocitaci);
 
                             createRD();
                         }
                         catch
                         {
-                            verzeKrystaluCas = "chybka";
+                            verzeKrystaluNaPocitaci = "chybka";
                         }
 
-                        var jeNalezeno = verzeKrystaluCas == verzeKrystaluNeco;
+                        var jeNalezeno = verzeKrystaluNaPocitaci == verzeKrystaluVAplikaci;
 
                         var cestaProSoucastiKrystalu1 = Environment.GetFolderPath(
                                                 Environment.SpecialFolder.CommonProgramFiles) +
                                             "\\Crystal Decisions\\Patches\\Crystal Reports .Net 1.1 Service Pack 2";
-                        if (!jeNalezeno && verzeKrystaluNeco != "Neni potreba")
+                        if (!jeNalezeno && verzeKrystaluVAplikaci != "Neni potreba")
                         {
                             PisDoLogu("Nenalezena odpovídající verze krystalu.");
 
@@ -633,9 +633,9 @@ namespace CYVETO.DownloadAgent
 
                 var entryPointName = string.Format("CYVETO_{0}{1}_DownloadAgent_cServerAgent.rem", Utils.JmenoAplikace, Utils.IsXBAP ? "XBAP" : "");
 
-                cServerAgent cventity = (cServerAgent)Activator.GetObject(typeof(cServerAgent), combineUrl(cestaZdroje, entryPointName));
+                cServerAgent serverAgent = (cServerAgent)Activator.GetObject(typeof(cServerAgent), combineUrl(cestaZdroje, entryPointName));
 
-                clientServerProxy = new ClientServerProxyRemoting(cventity);
+                clientServerProxy = new ClientServerProxyRemoting(serverAgent);
 
                 PisDoLogu(String.Format("Síťový objekt (SAO - CYVETO) úspěšně nalezen. ({0})", entryPointName));
 
@@ -755,24 +755,24 @@ namespace CYVETO.DownloadAgent
             {
                 PisDoLogu("Zjišťuje se verze agenta.");
                 var cestaKAgentovi = Utils.ExecutablePath;
-                var cedeFile = cServerAgent.vratHashVerze(cestaKAgentovi, false);
-                cedeFile = clientServerProxy.NavalSoubor(Utils.MojePuvodniJmeno, cedeFile.HashVerze);
+                var vlastnostiSouboru = cServerAgent.vratHashVerze(cestaKAgentovi, false);
+                vlastnostiSouboru = clientServerProxy.NavalSoubor(Utils.MojePuvodniJmeno, vlastnostiSouboru.HashVerze);
 
-                if (cedeFile != null)
+                if (vlastnostiSouboru != null)
                 {
                     PisDoLogu("Byl nalezen nový agent.");
-                    saveToDisk(cestaKAgentovi.ToLower().Replace(Utils.MojePuvodniJmeno.ToLower(), Utils.MojePuvodniJmeno.ToLower().Replace("exe", "ex_")), cedeFile.Buffer,
-                        cedeFile.LastWriteTime);
+                    saveToDisk(cestaKAgentovi.ToLower().Replace(Utils.MojePuvodniJmeno.ToLower(), Utils.MojePuvodniJmeno.ToLower().Replace("exe", "ex_")), vlastnostiSouboru.Buffer,
+                        vlastnostiSouboru.LastWriteTime);
 
                     PisDoLogu("Zjišťuje se verze MoveAndStart.");
-                    cedeFile = cServerAgent.vratHashVerze("MoveAndStart.exe", false);
-                    cedeFile = cedeFile == null
+                    vlastnostiSouboru = cServerAgent.vratHashVerze("MoveAndStart.exe", false);
+                    vlastnostiSouboru = vlastnostiSouboru == null
                         ? clientServerProxy.NavalSoubor("MoveAndStart.exe")
-                        : clientServerProxy.NavalSoubor("MoveAndStart.exe", cedeFile.HashVerze);
-                    if (cedeFile != null)
+                        : clientServerProxy.NavalSoubor("MoveAndStart.exe", vlastnostiSouboru.HashVerze);
+                    if (vlastnostiSouboru != null)
                     {
                         PisDoLogu("Nahrává se na disk soubor MoveAndStart.");
-                        saveToDisk(Utils.GetLocalAppPath() + @"\MoveAndStart.exe", cedeFile.Buffer, cedeFile.LastWriteTime);
+                        saveToDisk(Utils.GetLocalAppPath() + @"\MoveAndStart.exe", vlastnostiSouboru.Buffer, vlastnostiSouboru.LastWriteTime);
                     }
 
                     spustMoveAndStart();
@@ -788,17 +788,17 @@ namespace CYVETO.DownloadAgent
         private void stahniZipovaciDll()
         {
             PisDoLogu("Zjišťuje se verze ICSharpCode.SharpZipLib.dll");
-            var cedeFile = cServerAgent.vratHashVerze("ICSharpCode.SharpZipLib.dll", false);
+            var vlastnostiSouboru = cServerAgent.vratHashVerze("ICSharpCode.SharpZipLib.dll", false);
 
-            cedeFile = cServerAgent.vratHashVerze("ICSharpCode.SharpZipLib.dll", false);
-            cedeFile = cedeFile == null
+            vlastnostiSouboru = cServerAgent.vratHashVerze("ICSharpCode.SharpZipLib.dll", false);
+            vlastnostiSouboru = vlastnostiSouboru == null
                 ? clientServerProxy.NavalSoubor("ICSharpCode.SharpZipLib.dll")
-                : clientServerProxy.NavalSoubor("ICSharpCode.SharpZipLib.dll", cedeFile.HashVerze);
+                : clientServerProxy.NavalSoubor("ICSharpCode.SharpZipLib.dll", vlastnostiSouboru.HashVerze);
 
-            if (cedeFile != null)
+            if (vlastnostiSouboru != null)
             {
                 PisDoLogu("Nahrává se na disk soubor ICSharpCode.SharpZipLib.dll.");
-                saveToDisk(Utils.GetLocalAppPath() + @"\ICSharpCode.SharpZipLib.dll", cedeFile.Buffer, cedeFile.LastWriteTime);
+                saveToDisk(Utils.GetLocalAppPath() + @"\ICSharpCode.SharpZipLib.dll", vlastnostiSouboru.Buffer, vlastnostiSouboru.LastWriteTime);
             }
         }
 
@@ -841,8 +841,8 @@ namespace CYVETO.DownloadAgent
         /// Smaže soubory, které se v daném adresáři nenachází v DataTable.
         /// </summary>
         /// <param name="seznamSouboru">DataTable obsahující seznam relativních cest i s názvy požadovaných souborů.</param>
-        /// <param name="ciloVyAdresar">Cílový adresář, ve kterém se hledánájí přebývající soubory.</param>
-        private void smazNadbytecneSoubory(DataTable seznamSouboru, string ciloVyAdresar)
+        /// <param name="cilovyAdresar">Cílový adresář, ve kterém se hledánájí přebývající soubory.</param>
+        private void smazNadbytecneSoubory(DataTable seznamSouboru, string cilovyAdresar)
         {
             try
             {
@@ -852,7 +852,7 @@ namespace CYVETO.DownloadAgent
                 foreach (DataRow r in seznamSouboru.Rows)
                 {
                     dr = novaTabulka.NewRow();
-                    dr["celaCesta"] = Utils.CombinePath(ciloVyAdresar, r["file"].ToString());
+                    dr["celaCesta"] = Utils.CombinePath(cilovyAdresar, r["file"].ToString());
                     novaTabulka.Rows.Add(dr);
                 }
 
@@ -860,7 +860,7 @@ namespace CYVETO.DownloadAgent
                 string manifest = Utils.JmenoAplikace;
                 manifest += ".manifest";
                 dr = novaTabulka.NewRow();
-                dr["celaCesta"] = Utils.CombinePath(ciloVyAdresar, manifest);
+                dr["celaCesta"] = Utils.CombinePath(cilovyAdresar, manifest);
                 novaTabulka.Rows.Add(dr);
 
                 var rychleOboustrannyHledani = new DataView(novaTabulka);
@@ -871,9 +871,9 @@ namespace CYVETO.DownloadAgent
                         w["celaCesta"] = Path.Combine(key.Substring(0, key.IndexOf("OptionalDlls")), Path.GetFileName(key));
                 }
                 rychleOboustrannyHledani.Sort = "celaCesta";
-                if (Directory.Exists(ciloVyAdresar))
+                if (Directory.Exists(cilovyAdresar))
                 {
-                    smazNadbytecneSoubory(rychleOboustrannyHledani, ciloVyAdresar);
+                    smazNadbytecneSoubory(rychleOboustrannyHledani, cilovyAdresar);
                 }
             }
             catch (Exception e)
@@ -927,9 +927,9 @@ namespace CYVETO.DownloadAgent
         /// <summary>
         /// Stáhne do cílového adresáře neaktuální soubory a vrátí, zda server podporuje stahování na vyžádání a ZIP.
         /// </summary>
-        private stahniNoveVerzeResult stahniNoveVerze(string ciloVyAdresar)
+        private stahniNoveVerzeResult stahniNoveVerze(string cilovyAdresar)
         {
-            ciloVyAdresar = Utils.CombinePath(Utils.GetLocalAppPath(), ciloVyAdresar);
+            cilovyAdresar = Utils.CombinePath(Utils.GetLocalAppPath(), cilovyAdresar);
 
             //pokud se updatuje vice dllek, tak se vzdy musi stahnout
             stahniZipovaciDll();
@@ -945,7 +945,7 @@ namespace CYVETO.DownloadAgent
             }
 
             // Smazání přebývajících souborů
-            smazNadbytecneSoubory(serverSeznam, ciloVyAdresar);
+            smazNadbytecneSoubory(serverSeznam, cilovyAdresar);
 
 
 
@@ -961,20 +961,20 @@ namespace CYVETO.DownloadAgent
 
             bool isCompressed = false;
 
-            foreach (DataRow cedeFile in serverSeznam.Rows)
+            foreach (DataRow serverSoubor in serverSeznam.Rows)
             {
                 try
                 {
                     frmProgress.NastavPozici(counter++);
 
-                    pisDoProgresu("Kontrola souboru " + (cedeFile["file"].ToString() ?? "").Replace(@"\", "") + ".", false);
+                    pisDoProgresu("Kontrola souboru " + (serverSoubor["file"].ToString() ?? "").Replace(@"\", "") + ".", false);
 
                     string hashVersion = "lokální verze neexistuje";
-                    var cestaKSouboru = Utils.CombinePath(ciloVyAdresar, cedeFile["file"].ToString());
+                    var cestaKSouboru = Utils.CombinePath(cilovyAdresar, serverSoubor["file"].ToString());
 
-                    if (!jeUvnitrAdresare(cestaKSouboru, ciloVyAdresar))
+                    if (!jeUvnitrAdresare(cestaKSouboru, cilovyAdresar))
                     {
-                        PisDoLogu("Soubor mimo cílový adresář nebude zpracován. (" + cedeFile["file"] + ")");
+                        PisDoLogu("Soubor mimo cílový adresář nebude zpracován. (" + serverSoubor["file"] + ")");
                         continue;
                     }
 
@@ -989,19 +989,19 @@ namespace CYVETO.DownloadAgent
                         hashVersion = vlastnostiSouboru.HashVerze;
                     }
 
-                    bool update = hashVersion != cedeFile["hashVersion"].ToString();
-                    bool compress = serverSeznam.Columns.Contains("serverFileZIP") && !String.IsNullOrWhiteSpace(cedeFile["serverFileZIP"].ToString());// if server supports ZIP and column exists
+                    bool update = hashVersion != serverSoubor["hashVersion"].ToString();
+                    bool compress = serverSeznam.Columns.Contains("serverFileZIP") && !String.IsNullOrWhiteSpace(serverSoubor["serverFileZIP"].ToString());// if server supports ZIP and column exists
 
                     if (compress)
                         isCompressed = true;
 
                     if (update)
                     {
-                        var frmtFile = (cedeFile["file"].ToString() ?? "").Replace(@"\", "");
+                        var frmtFile = (serverSoubor["file"].ToString() ?? "").Replace(@"\", "");
                         if (cestaKSouboru.IndexOf("OptionalDlls") != -1)
                         {
                             //"OptionalDlls" - kvuli od 10.8.0 se smazou optional dd. pro EDSDll a Framework  na clientu pokusi nacist ihned dll z client site
-                            var _odkud = Path.Combine(ciloVyAdresar, Path.GetFileName(cestaKSouboru));
+                            var _odkud = Path.Combine(cilovyAdresar, Path.GetFileName(cestaKSouboru));
                             if (File.Exists(_odkud))
                             {
                                 pisDoProgresu("Soubor " + frmtFile + " není aktuální - soubor byl smazán a bude stažen klientem při prvním použití.", false);
@@ -1012,7 +1012,7 @@ namespace CYVETO.DownloadAgent
                         {
                             bool onDemandDelete = false;
                             string extension = Path.GetExtension(frmtFile).ToLower();
-                            if (cedeFile.Table.Columns.Contains("onDemand") && (bool)cedeFile["onDemand"])
+                            if (serverSoubor.Table.Columns.Contains("onDemand") && (bool)serverSoubor["onDemand"])
                             {
                                 if (extension == ".dll" || extension == ".exe" || extension == ".pdb")
                                 {
@@ -1021,15 +1021,15 @@ namespace CYVETO.DownloadAgent
                             }
 
                             bool download = !onDemandDelete;
-                            if (download && cedeFile.Table.Columns.Contains("onDemand"))
+                            if (download && serverSoubor.Table.Columns.Contains("onDemand"))
                             {
-                                if (cedeFile["projects"] != DBNull.Value)
+                                if (serverSoubor["projects"] != DBNull.Value)
                                 {
-                                    download = (";" + cedeFile["projects"].ToString().ToUpper() + ";").Contains(";" + Utils.JmenoAplikace.Replace(" ", "").Replace(",", ";").ToUpper() + ";");
+                                    download = (";" + serverSoubor["projects"].ToString().ToUpper() + ";").Contains(";" + Utils.JmenoAplikace.Replace(" ", "").Replace(",", ";").ToUpper() + ";");
                                 }
-                                if (download && cedeFile["clientType"] != DBNull.Value)
+                                if (download && serverSoubor["clientType"] != DBNull.Value)
                                 {
-                                    download = cedeFile["clientType"].ToString().ToUpper() == (Setting.KlasickyKlient ? "WF" : "WPF");
+                                    download = serverSoubor["clientType"].ToString().ToUpper() == (Setting.KlasickyKlient ? "WF" : "WPF");
                                 }
                             }
 
@@ -1037,7 +1037,7 @@ namespace CYVETO.DownloadAgent
                             {
                                 pisDoProgresu("Soubor " + frmtFile + " není aktuální - stahuje se nová verze" + (compress ? " [ZIP]." : "."), false);
 
-                                vlastnostiSouboru = clientServerProxy.NavalSoubor(compress ? cedeFile["serverFileZIP"].ToString() : cedeFile["serverFile"].ToString(), null, false);
+                                vlastnostiSouboru = clientServerProxy.NavalSoubor(compress ? serverSoubor["serverFileZIP"].ToString() : serverSoubor["serverFile"].ToString(), null, false);
                                 var ulozenoVeVelkosti = saveToDisk(cestaKSouboru, vlastnostiSouboru.Buffer, vlastnostiSouboru.LastWriteTime, compress);
                                 komprimovanych++;
                                 filesSize += vlastnostiSouboru.Buffer.Length;
@@ -1046,7 +1046,7 @@ namespace CYVETO.DownloadAgent
                                 if (Setting != null && Setting.LogovatPrubeh)
                                 {
                                     PisDoLogu("Soubor " + frmtFile + " není aktuální - stahuje se nová verze" + (compress ? " [ZIP]," : ",") + " velikost: " + ((decimal)vlastnostiSouboru.Buffer.Length / 1024).ToString("N2") + "/" + ((decimal)ulozenoVeVelkosti / 1024).ToString("N2") + " kB. (" +
-                                              hashVersion + " - verze ze serveru: " + cedeFile["hashVersion"].ToString() + ")");
+                                              hashVersion + " - verze ze serveru: " + serverSoubor["hashVersion"].ToString() + ")");
                                 }
                             }
                             else
