@@ -666,14 +666,14 @@ namespace CYVETO.DownloadAgent
             {
                 PisDoLogu("WCF: Pokus o připojení.");
                 string strUri = "";
-                var zdrojovaCesta = zjistiProtokol(Setting.SourcePath);
+                var protokol = zjistiProtokol(Setting.SourcePath);
 
                 if (!Setting.SourcePath.Contains(".svc"))
                 {
-                    var options = iisAgents.Contains(zdrojovaCesta.GetType().Assembly.GetName().Name);
-                    if (zdrojovaCesta == Protokol.tcp)
+                    var jeIisAgent = iisAgents.Contains(protokol.GetType().Assembly.GetName().Name);
+                    if (protokol == Protokol.tcp)
                         strUri += "net.";
-                    strUri += appendUrl(Setting.SourcePath, options ? "BasicAgentEndpoint.svc" : "DownloadAgent/BasicAgentEndpoint");
+                    strUri += appendUrl(Setting.SourcePath, jeIisAgent ? "BasicAgentEndpoint.svc" : "DownloadAgent/BasicAgentEndpoint");
                 }
                 else
                 {
@@ -684,10 +684,10 @@ namespace CYVETO.DownloadAgent
                     throw new Exception("Neplatná URL adresa pro připojení k serveru. Adresa by měla obsahovat protokol TCP, či HTTP.");
 
                 System.ServiceModel.Channels.Binding myCustomBinding = null;
-                if (zdrojovaCesta == Protokol.tcp)
+                if (protokol == Protokol.tcp)
                     myCustomBinding = WcfProxy.GetNetTcpBinding();
                 else
-                    myCustomBinding = WcfProxy.GetBasicHttpBinding(zdrojovaCesta, Setting);
+                    myCustomBinding = WcfProxy.GetBasicHttpBinding(protokol, Setting);
 
                 var spojeniSeServerem = new WcfProxy(myCustomBinding, new EndpointAddress(new Uri(strUri)));
                 clientServerProxy = new ClientServerProxyWcf(spojeniSeServerem);
@@ -703,17 +703,17 @@ namespace CYVETO.DownloadAgent
 
         private Protokol zjistiProtokol(string adresa)
         {
-            var zdrojovaCesta = Protokol.http;// v cem nyni bezime
+            var protokol = Protokol.http;// v cem nyni bezime
             if (Setting.SourcePath.Contains("tcp:"))
-                zdrojovaCesta = Protokol.tcp;
+                protokol = Protokol.tcp;
 
             if (Setting.SourcePath.Contains("http:"))
-                zdrojovaCesta = Protokol.http;
+                protokol = Protokol.http;
 
             if (Setting.SourcePath.Contains("https:"))
-                zdrojovaCesta = Protokol.https;
+                protokol = Protokol.https;
 
-            return zdrojovaCesta;
+            return protokol;
         }
 
         private string combineUrl(string baseUrl, string relativeUrl)
@@ -955,9 +955,9 @@ namespace CYVETO.DownloadAgent
 
             int counter = 0;
 
-            long filesSize = 0;
-            long compressedSize = 0;
-            int komprimovanych = 0;
+            long transferredSize = 0;
+            long realSize = 0;
+            int stazenych = 0;
 
             bool isCompressed = false;
 
@@ -1039,9 +1039,9 @@ namespace CYVETO.DownloadAgent
 
                                 vlastnostiSouboru = clientServerProxy.NavalSoubor(compress ? serverSoubor["serverFileZIP"].ToString() : serverSoubor["serverFile"].ToString(), null, false);
                                 var ulozenoVeVelkosti = saveToDisk(cestaKSouboru, vlastnostiSouboru.Buffer, vlastnostiSouboru.LastWriteTime, compress);
-                                komprimovanych++;
-                                filesSize += vlastnostiSouboru.Buffer.Length;
-                                compressedSize += ulozenoVeVelkosti;
+                                stazenych++;
+                                transferredSize += vlastnostiSouboru.Buffer.Length;
+                                realSize += ulozenoVeVelkosti;
 
                                 if (Setting != null && Setting.LogovatPrubeh)
                                 {
@@ -1073,11 +1073,11 @@ namespace CYVETO.DownloadAgent
             }
             if (Setting != null && Setting.LogovatPrubeh)
             {
-                PisDoLogu("Celkem staženo souborů: " + komprimovanych + ", přenášená" + (isCompressed ? " (komprimovaná [ZIP])" : "") + " velikost: " + (filesSize / 1024).ToString("N2") +
-                    " kB, skutečná velikost: " + (compressedSize / 1024).ToString("N2") +
+                PisDoLogu("Celkem staženo souborů: " + stazenych + ", přenášená" + (isCompressed ? " (komprimovaná [ZIP])" : "") + " velikost: " + (transferredSize / 1024).ToString("N2") +
+                    " kB, skutečná velikost: " + (realSize / 1024).ToString("N2") +
                     " kB, komunikace snížena o: " +
-                          ((compressedSize - filesSize) / 1024).ToString("N2") + " kB (" +
-                          ((compressedSize > 0) ? (100 - ((100 * filesSize) / compressedSize)).ToString("N2") : "0") + " %) .");
+                          ((realSize - transferredSize) / 1024).ToString("N2") + " kB (" +
+                          ((realSize > 0) ? (100 - ((100 * transferredSize) / realSize)).ToString("N2") : "0") + " %) .");
             }
 
             return new stahniNoveVerzeResult() 
