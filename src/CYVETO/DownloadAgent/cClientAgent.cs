@@ -509,9 +509,6 @@ namespace CYVETO.DownloadAgent
 
                         var jeNalezeno = verzeKrystaluNaPocitaci == verzeKrystaluVAplikaci;
 
-                        var cestaProSoucastiKrystalu1 = Environment.GetFolderPath(
-                                                Environment.SpecialFolder.CommonProgramFiles) +
-                                            "\\Crystal Decisions\\Patches\\Crystal Reports .Net 1.1 Service Pack 2";
                         if (!jeNalezeno && verzeKrystaluVAplikaci != "Neni potreba")
                         {
                             PisDoLogu("Nenalezena odpovídající verze krystalu.");
@@ -735,7 +732,7 @@ namespace CYVETO.DownloadAgent
             var result = baseUrl.TrimEnd('/') + '/' + appendUrl.TrimStart('/');
             try
             {
-                var valid = new UriBuilder(result); //Validation
+                new UriBuilder(result); //Validation
             }
             catch
             {
@@ -790,7 +787,6 @@ namespace CYVETO.DownloadAgent
             PisDoLogu("Zjišťuje se verze ICSharpCode.SharpZipLib.dll");
             var vlastnostiSouboru = cServerAgent.vratHashVerze("ICSharpCode.SharpZipLib.dll", false);
 
-            vlastnostiSouboru = cServerAgent.vratHashVerze("ICSharpCode.SharpZipLib.dll", false);
             vlastnostiSouboru = vlastnostiSouboru == null
                 ? clientServerProxy.NavalSoubor("ICSharpCode.SharpZipLib.dll")
                 : clientServerProxy.NavalSoubor("ICSharpCode.SharpZipLib.dll", vlastnostiSouboru.HashVerze);
