@@ -32,11 +32,11 @@ namespace CYVETO.DownloadAgent
         cClientAgent clientAgent;
 
         /// <summary>
-        /// Parametrem se urèí okno, z kterého se volá metoda GetAncestor
+        /// Parametrem se určí okno, z kterého se volá metoda GetAncestor
         /// </summary>
         /// <param name="hwnd">handle okna</param>
         /// <param name="flags">GaFlags</param>
-        /// <returns>handle øodièe okna, je-li vyplnìn parametr GaFlags na 2</returns>
+        /// <returns>handle rodiče okna, je-li vyplněn parametr GaFlags na 2</returns>
         [DllImport("user32", CharSet = CharSet.Auto, ExactSpelling = true)]
         private static extern IntPtr GetAncestor(IntPtr hwnd, int flags);
 
