@@ -457,7 +457,7 @@ namespace CYVETO.DownloadAgent
                 {
                     if (progressBar.Maximum != 0)
                     {
-                        MainWPFWindow.TaskbarItemInfo.ProgressValue = ((double)pozice) / progressBar.Maximum;
+                        MainWPFWindow.TaskbarItemInfo.ProgressValue = pozice / progressBar.Maximum;
                     }
                     else
                     {
