@@ -226,16 +226,16 @@ namespace CYVETO.Sys
             {
                 #region }))))))-- /** SQL COMMENT )))))))) --/
                 // /** SQL COMMENT */ --
-                string commentStart4 = null;
-                string commentEnd4 = null;
+                string spaces = null;
+                string tabs = null;
                 for (int i = 1; i < 20; i++)
                 {
-                    commentStart4 = "".PadRight(i, ' ');
-                    commentEnd4 = "".PadRight(i, '\t');
-                    sqlScript = sqlScript.Replace("/" + commentStart4 + "*", "/*")
-                               .Replace("*" + commentStart4 + "/", "*/")
-                               .Replace("/" + commentEnd4 + "*", "/*")
-                               .Replace("*" + commentEnd4 + "/", "*/");
+                    spaces = "".PadRight(i, ' ');
+                    tabs = "".PadRight(i, '\t');
+                    sqlScript = sqlScript.Replace("/" + spaces + "*", "/*")
+                               .Replace("*" + spaces + "/", "*/")
+                               .Replace("/" + tabs + "*", "/*")
+                               .Replace("*" + tabs + "/", "*/");
                 }
 
 
