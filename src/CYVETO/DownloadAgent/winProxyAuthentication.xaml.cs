@@ -105,7 +105,7 @@ namespace CYVETO.DownloadAgent
             }
             catch (Exception ex)
             {
-                Utils.MessageBoxErrorShow(ex, null, "Utils.JmenoAplikace", this);
+                Utils.MessageBoxErrorShow(ex, null, Utils.JmenoAplikace, this);
             }
         }
         private void btnCancel_Click(object sender, RoutedEventArgs e)
